@@ -9,7 +9,7 @@ namespace RPG
         {
             public string action;
             public Noun target;
-            public FullAction(string action, Noun target)
+            public FullAction(string action, Noun target = null)
             {
                 this.action = action;
                 this.target = target;

@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static RPG.Environment.MapLayeringData;
 using SdlDotNet.Input;
 using SdlDotNet.Graphics;
 using SdlDotNet.Core;
 using RPG;
-using RPG.Map;
 using Newtonsoft.Json;
-using RPG.Combat;
-using RPG.Entity;
 
 namespace RPG
 {

@@ -5,6 +5,7 @@ namespace RPG
 	using System.Drawing;
 	using System.Linq;
 	using SdlDotNet.Core;
+	using SdlDotNet.Graphics;
 	using SdlDotNet.Input;
 
 	/// <summary>

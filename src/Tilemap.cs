@@ -447,6 +447,14 @@ namespace RPG
         }
 
         /// <summary>
+        /// Refreshes a tile and all adjacent tiles, starting with no positions refreshed.
+        /// </summary>
+        public void RefreshTile(int x, int y)
+        {
+            RefreshTile(x, y, new Vector[0]);
+        }
+
+        /// <summary>
         /// Refreshes all of the tiles.
         /// </summary>
         public void RefreshAllTiles()
