@@ -281,10 +281,10 @@ namespace RPG
 		public static Surface ConvertSurface(this Surface surface)
 		{
 			Color[,] colors = surface.GetColors(new Rectangle(0, 0, surface.Width, surface.Height));
-			Color[,] newColors = new Color[surface.Width, surface.Height];
+			Color[,] newColors = colors;
 
-			// When the surface already uses the key colour, newColors stays all default
-			// (Color.Empty) and that array is what gets written.
+			// When the surface already uses the key colour, its colours are written back
+			// unchanged.
 			if (surface.TransparentColor != Color.FromArgb(0, 0, 0, 1))
 			{
 				for (int y = 0; y < surface.Height; y++)
