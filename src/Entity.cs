@@ -171,7 +171,8 @@ namespace RPG
 
 		public void Attack(Entity target, Holdable tool = null)
 		{
-			if (tool is Item)
+			// With no tool the attacker hits with its BaseDamage, as with an item without damage.
+			if (tool is Item || tool == null)
 			{
 				{
 					// Health is a nullable tag. If it is missing, the subtraction gives null, the
@@ -190,9 +191,9 @@ namespace RPG
 
 		public int GetAttackPower(Item tool)
 		{
-			// The item type's damage takes priority, then the entity's BaseDamage tag, and
-			// otherwise 0.
-			if (ItemType.ItemTypes[tool.type].damage != null)
+			// The item type's damage takes priority, then the entity's BaseDamage tag (also with no
+			// item), and otherwise 0.
+			if (tool != null && ItemType.ItemTypes[tool.type].damage != null)
 			{
 				return (int)ItemType.ItemTypes[tool.type].damage;
 			}

@@ -101,9 +101,8 @@ namespace RPG
 		public override void Destroy()
 		{
 			base.Destroy();
-			// Death stops the tick delay and quits the application.
-			Program.betweenTickDelay = 1000;
-			Events.QuitApplication();
+			// Death ends the game a second later, and stops the world's turns at once.
+			Program.Quit(1000);
 		}
 
 		/// <summary>
