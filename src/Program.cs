@@ -123,6 +123,11 @@ namespace RPG
 
         public static World world;
 
+        /// <summary>
+        /// Lines typed into the console, run by Tick between frames.
+        /// </summary>
+        public static System.Collections.Concurrent.ConcurrentQueue<string> typedLines = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
 
         public static void Main(string[] args)
         {
@@ -228,6 +233,9 @@ namespace RPG
             world.Draw(Program.Screen, (int)camera.position.X * Program.PixelUnitSize, (int)camera.position.Y * Program.PixelUnitSize);
             Program.Screen.Update();
 
+            // Typed lines are read beside the game's loop, which runs them.
+            new System.Threading.Thread(() => { string line; while ((line = Console.ReadLine()) != null) typedLines.Enqueue(line); }) { IsBackground = true }.Start();
+
             SdlDotNet.Core.Events.Run();
         }
 
@@ -248,6 +256,11 @@ namespace RPG
 
         public static void Tick(object sender, TickEventArgs args)
         {
+            while (typedLines.TryDequeue(out string line))
+            {
+                RunCommand(line);
+            }
+
             watch.Stop();
             deltaTime = watch.ElapsedTicks / (float)System.Diagnostics.Stopwatch.Frequency;
             watch.Restart();
@@ -306,6 +319,26 @@ namespace RPG
         {
             betweenTickDelay = delay;
             quit = true;
+        }
+
+        /// <summary>
+        /// Tries the commands in order until one takes the line; an empty line is skipped.
+        /// </summary>
+        public static void RunCommand(string line)
+        {
+            if (line.Length == 0)
+            {
+                return;
+            }
+            foreach (Command command in commands)
+            {
+                command.RunCommand(line, out bool cmdIsThisCommand);
+                if (cmdIsThisCommand)
+                {
+                    return;
+                }
+            }
+            Tools.ThrowError("no such command: " + line);
         }
 
         public static void SetScreenSize(float size)
