@@ -356,6 +356,9 @@ namespace RPG
                     // The comparison scales the speed difference by 100 before truncating. Speeds
                     // within 0.01 of each other therefore compare equal and keep no defined order.
                     Entities.Sort((i, j) => (int)((j.Speed - i.Speed) * 100));
+                    // Sorted once per addition, so that a speed changed by a tile's movement
+                    // penalty does not reorder Entities away from dones and delays.
+                    entityAdded = false;
                 }
                 // Entities that are disabled or already done are only marked done, so this loop
                 // ends once every entry in dones is true. Returning early leaves dones as it is
