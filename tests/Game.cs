@@ -55,6 +55,7 @@ namespace RPG.Tests
             Program.Screen = SdlDotNet.Graphics.Video.SetVideoMode(Program.width, Program.height, 32, true, false, false, true);
             Program.quit = false;
             Program.betweenTickDelay = 0;
+            Program.delay = 0;
             Program.allSeeing = false;
             Program.clearTilesSeen = true;
             Program.playerSightDistance = 10;
@@ -85,6 +86,22 @@ namespace RPG.Tests
 
             Program.enemies = new List<Enemy>();
             Program.camera = new Camera(new Vector(0, 0, 0), Program.smoothTime, 1f / Program.pixelsPerUnit);
+        }
+
+        /// <summary>
+        /// One frame with the camera already on the player, so that tile (x, y) is drawn from
+        /// <see cref="OnScreen"/>(x, y).
+        /// </summary>
+        public static void Frame()
+        {
+            Program.camera.position = new Vector(Program.player.x, Program.player.y, 0);
+            Program.delay = 0;
+            Frames(1);
+        }
+
+        public static Color OnScreen(int x, int y, int offsetX = 16, int offsetY = 16)
+        {
+            return Program.Screen.GetPixel(new Point((x - Program.player.x) * 32 + 624 + offsetX, (y - Program.player.y) * 32 + 344 + offsetY));
         }
 
         public static Enemy AddEnemy(int health, int damage, int speed, int x, int y)
@@ -142,11 +159,6 @@ namespace RPG.Tests
             Sdl.SDL_Event sdlEvent = new Sdl.SDL_Event();
             sdlEvent.type = type;
             Sdl.SDL_PushEvent(out sdlEvent);
-        }
-
-        public static Color ScreenPixel(int x, int y)
-        {
-            return Color.FromArgb(Program.Screen.GetPixel(new Point(x, y)).ToArgb());
         }
 
         [DllImport("libSDL-1.2.so.0")]
