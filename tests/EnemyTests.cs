@@ -56,8 +56,10 @@ namespace RPG.Tests
             Assert.Null(enemy.FindPath(0, 2, 0, 0));
 
             Game.Start("@                     ");
-            Assert.Equal(20, Game.AddEnemy(5, 1, 2, 20, 0).FindPath(20, 0, 0, 0).Count);
-            Assert.Null(Game.AddEnemy(5, 1, 2, 21, 0).FindPath(21, 0, 0, 0));
+            Enemy far = Game.AddEnemy(5, 1, 2, 20, 0);
+            Assert.Equal(20, far.FindPath(20, 0, 0, 0).Count);
+            far.x = 21;
+            Assert.Null(far.FindPath(21, 0, 0, 0));
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace RPG.Tests
         [Fact]
         public void SightKeysChangeTheDistanceKeepOrForgetSeenTilesAndSeeEverything()
         {
-            Game.Start("@        #   ");
+            Game.Start("@    #   ");
             Game.Press(Key.Comma, Key.Comma, Key.Period);
             Assert.Equal(9, Program.playerSightDistance);
             Program.playerSightDistance = 0;
@@ -25,17 +25,18 @@ namespace RPG.Tests
             Game.Press(Key.Period);
             Assert.Equal(50, Program.playerSightDistance);
 
-            Game.Press(Key.Eight);
-            Assert.False(Program.clearTilesSeen);
-            Game.Press(Key.Nine);
-            Assert.False(Seen(0, 0));
-
-            // Rock at (9, 0) hides the tiles behind it, until everything is seen.
+            // Rock at (5, 0) hides the tiles behind it, until everything is seen.
             Game.Frame();
-            Assert.Equal(Color.Black.ToArgb(), Game.OnScreen(11, 0).ToArgb());
+            Assert.NotEqual(Color.Black.ToArgb(), Game.OnScreen(3, 0).ToArgb());
+            Assert.Equal(Color.Black.ToArgb(), Game.OnScreen(7, 0).ToArgb());
             Game.Press(Key.Zero);
             Game.Frame();
-            Assert.NotEqual(Color.Black.ToArgb(), Game.OnScreen(11, 0).ToArgb());
+            Assert.NotEqual(Color.Black.ToArgb(), Game.OnScreen(7, 0).ToArgb());
+
+            Game.Press(Key.Zero, Key.Eight, Key.Nine);
+            Assert.False(Program.clearTilesSeen);
+            Game.Frame();
+            Assert.Equal(Color.Black.ToArgb(), Game.OnScreen(3, 0).ToArgb());
         }
 
         [Fact]
@@ -67,6 +68,8 @@ namespace RPG.Tests
             Game.Press(Key.Minus);
             Assert.Equal(1, Program.Zoom);
             Assert.Equal(16, Program.world.tilemap.tilesets[0].surfaces[0][0].Width);
+            Game.Frame();
+            Assert.Equal(Game.PlayerColor.ToArgb(), Program.Screen.GetPixel(new Point(640, 360)).ToArgb());
             Game.Press(Key.Minus);
             Assert.Equal(1, Program.Zoom);
             Game.Press(Key.Equals, Key.Equals, Key.Equals, Key.Equals, Key.Equals);
@@ -101,7 +104,7 @@ namespace RPG.Tests
             escape.type = escape.key.type = Sdl.SDL_KEYDOWN;
             escape.key.keysym.sym = (int)Key.Escape;
             Sdl.SDL_PushEvent(out escape);
-            Events.Run();
+            Assert.True(System.Threading.Tasks.Task.Run(() => Events.Run()).Wait(10000));
         }
 
         [Fact]
