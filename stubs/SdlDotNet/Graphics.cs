@@ -1,7 +1,7 @@
 // A replacement for SDL.NET's SdlDotNet.Graphics, written for this project over Tao.Sdl and SDL 1.2:
 // only the members the game calls. Surfaces made here are 32-bit; only those made from a Bitmap, and
-// their copies, keep an alpha channel, and elsewhere alpha reads as opaque. Blits copy colour without
-// blending and skip source pixels of the colour key when Transparent is set.
+// their copies, keep an alpha channel; elsewhere alpha is not stored and reads as opaque. Blits copy
+// colour without blending and skip source pixels of the colour key when Transparent is set.
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
@@ -188,7 +188,7 @@ namespace SdlDotNet.Graphics
                 {
                     for (int x = 0; x < width; x++)
                     {
-                        row[x] = colors[x, y].ToArgb();
+                        row[x] = alpha ? colors[x, y].ToArgb() : colors[x, y].ToArgb() & 0x00FFFFFF;
                     }
                     Marshal.Copy(row, 0, pixels + (position.Y + y) * pitch + position.X * 4, width);
                 }
