@@ -57,10 +57,15 @@ namespace RPG.Tests
             Assert.True(Program.world.waitingForPlayer);
             Assert.Equal(new Point(5, 0), new Point(enemy.x, enemy.y));
 
-            // The sprite drawn is the one for the facing.
+            // The sprite drawn is the one for the facing: its band on the faced side differs from
+            // what another facing draws there.
             Game.Press(Key.RightArrow);
             Game.Frame();
-            Assert.Equal(Program.world.surfaces["Sprites/character.png"][3].GetPixel(new Point(5, 5)).ToArgb(), Game.OnScreen(2, 1, 5, 5).ToArgb());
+            Color right = Game.OnScreen(2, 1, 29, 16);
+            Assert.Equal(Program.world.surfaces["Sprites/character.png"][3].GetPixel(new Point(29, 16)).ToArgb(), right.ToArgb());
+            Game.Press(Key.UpArrow);
+            Game.Frame();
+            Assert.NotEqual(right.ToArgb(), Game.OnScreen(2, 1, 29, 16).ToArgb());
         }
 
         [Fact]
@@ -101,11 +106,11 @@ namespace RPG.Tests
             Assert.Equal(1, Program.player.selectedSlot);
             Game.Press(Key.LeftBracket, Key.LeftBracket);
             Assert.Equal(4, Program.player.selectedSlot);
-            Game.Press(Key.LeftBracket);
+            Game.Press(Key.RightBracket);
 
             Game.Frame();
-            Assert.Equal(Color.Red.ToArgb(), Program.Screen.GetPixel(new Point(320 + 3 * 128, 592)).ToArgb());
-            // The sword in the first slot is drawn in the bar.
+            // The red border shows around the sword in the first slot, which is drawn in the bar.
+            Assert.Equal(Color.Red.ToArgb(), Program.Screen.GetPixel(new Point(320, 592)).ToArgb());
             Assert.Equal(Program.world.itemSprites[ItemTypeName.sword][0].GetPixel(new Point(64, 64)).ToArgb(), Program.Screen.GetPixel(new Point(320 + 64, 592 + 64)).ToArgb());
         }
 
