@@ -273,7 +273,7 @@ namespace RPG
                         continue;
 
                     // if the gCost of the path with the current node will be the best...
-                    if (foundNodes.Contains(neighbour) == false || currentNode.gCost + 1 / (1 - Program.world.tilemap.GetTileMovementPenalty(currentNode.x, currentNode.y)) < neighbour.gCost)
+                    if (foundNodes.Contains(neighbour) == false || neighbour.gCost < foundNodes.Find(neighbour.Equals).gCost)
                     {
                         //... give the neighbour the current node as a parent
                         neighbour.parent = currentNode;

@@ -71,6 +71,13 @@ namespace RPG.Tests
                 Enemy.Node first = Game.AddEnemy(5, 1, 2, 0, 0).FindPath(0, 0, 2, 2)[0];
                 Assert.Equal(map[1][0] == '~' ? "1,0" : "0,1", first.x + "," + first.y);
             }
+
+            // The player's tile is found from the water at (2, 2) first, then more cheaply from (3, 1).
+            Game.Start("    ",
+                       "~   ",
+                       " ~~@");
+            Enemy.Node last = Game.AddEnemy(5, 1, 2, 0, 0).FindPath(0, 0, 3, 2)[4];
+            Assert.Equal("3,1", last.parent.x + "," + last.parent.y);
         }
 
         [Fact]
