@@ -35,7 +35,10 @@ namespace RPG
             // Only public field names of ItemType are accepted; other JSON properties are skipped.
             string[] fields = typeof(ItemType).GetFields().Select((field) => field.Name).ToArray();
 
-            JsonTextReader reader = new JsonTextReader(new StringReader(new StreamReader(Program.assembly.GetManifestResourceStream("RPG.data.JSON.items.json")).ReadToEnd()));
+            string json;
+            using (StreamReader streamReader = new StreamReader(Program.assembly.GetManifestResourceStream("RPG.data.JSON.items.json")))
+                json = streamReader.ReadToEnd();
+            JsonTextReader reader = new JsonTextReader(new StringReader(json));
             while (reader.Read())
             {
                 // A type starts at each "name" property; names that are not ItemTypeName values
@@ -88,9 +91,9 @@ namespace RPG
                                 }
                                 else
                                 {
-                                    // Other values are set as read, so a JSON value must already
-                                    // match the field's type.
-                                    value = reader.Value;
+                                    // Other values are converted to the field's type, such as
+                                    // the reader's 64-bit integers to int for maxStackSize.
+                                    value = Convert.ChangeType(reader.Value, fieldInfo.FieldType);
                                 }
 
                                 typeof(ItemType).GetField(field).SetValue(itemType, value);

@@ -97,6 +97,7 @@ namespace RPG
           if (tags[i].name == name)
           {
             tags.RemoveAt(i);
+            i--;
           }
         }
       }
@@ -135,7 +136,7 @@ namespace RPG
       {
         for (int i = 0; i < tags.Count; i++)
         {
-          if (tags[i].name == name && Tag.TagTypes[name].IsAssignableFrom(typeof(T)))
+          if (tags[i].name == name && Tag.TagTypes[name]?.IsAssignableFrom(typeof(T)) == true)
           {
             tags[i] = new Tag(name, value);
             return true;

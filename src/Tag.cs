@@ -17,13 +17,13 @@ namespace RPG
     public static Dictionary<Tags, Type> TagTypes;
 
     /// <summary>
-    /// A value not assignable to the tag's registered type becomes null; for a non-null value,
-    /// TagTypes must already hold name.
+    /// A value not assignable to the tag's registered type, or given for a tag with no registered
+    /// type, becomes null; for a non-null value, TagTypes must already hold name.
     /// </summary>
     public Tag(Tags name, object value = null)
     {
       this.name = name;
-      if (value != null && TagTypes[name].IsAssignableFrom(value.GetType()))
+      if (value != null && TagTypes[name]?.IsAssignableFrom(value.GetType()) == true)
       {
         this.value = value;
       }
@@ -43,7 +43,10 @@ namespace RPG
       var enumValues = typeof(ItemType).GetFields().Select(field => field.Name).ToArray();
 
       /* Read */
-      var reader = new JsonTextReader(new System.IO.StringReader(new System.IO.StreamReader(Program.assembly.GetManifestResourceStream("RPG.data.JSON.tags.json")).ReadToEnd()));
+      string json;
+      using (var streamReader = new System.IO.StreamReader(Program.assembly.GetManifestResourceStream("RPG.data.JSON.tags.json")))
+        json = streamReader.ReadToEnd();
+      var reader = new JsonTextReader(new System.IO.StringReader(json));
       // Scans every "name" property anywhere in the file; names not in Tags are skipped.
       while (reader.Read())
       {

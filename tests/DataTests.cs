@@ -15,6 +15,7 @@ namespace RPG.Tests
             Assert.Equal(Enum.GetNames(typeof(ItemTypeName)).OrderBy(name => name), ItemType.ItemTypes.Keys.Select(name => name.ToString()).OrderBy(name => name));
             Assert.Equal(Enum.GetNames(typeof(Tags)).OrderBy(name => name), Tag.TagTypes.Keys.Select(name => name.ToString()).OrderBy(name => name));
             Assert.Equal("A plain sword.", ItemType.ItemTypes[ItemTypeName.sword].description);
+            Assert.Equal(5, ItemType.ItemTypes[ItemTypeName.rock].maxStackSize);
             Assert.Equal(typeof(int?), Tag.TagTypes[Tags.Health]);
             Assert.Equal(typeof(Holdable[]), Tag.TagTypes[Tags.Inventory]);
         }
@@ -32,6 +33,13 @@ namespace RPG.Tests
             Assert.False(Program.player.SetTagValue(Tags.Health, "four"));
             Assert.True(Program.player.SetTagValue(Tags.Health, (int?)4));
             Assert.Equal(4, Program.player.GetTagValue<int?>(Tags.Health));
+
+            // A tag defined without a valueType takes no value.
+            Tag.TagTypes[Tags.Holdable] = null;
+            Object box = new Object("Sprites/object.png", 0, 0) { tags = { new Tag(Tags.Holdable) } };
+            Assert.Null(new Tag(Tags.Holdable, true).value);
+            Assert.False(box.SetTagValue(Tags.Holdable, true));
+            Tag.ReloadTagTypes();
         }
     }
 }
