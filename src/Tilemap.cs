@@ -233,8 +233,10 @@ namespace RPG
         {
             this.tilesets = tilesets;
             this.tiles = tiles;
-            width = tiles.GetLength(0);
-            height = tiles.GetLength(1);
+            chunksWidth = tiles.GetLength(0);
+            chunksHeight = tiles.GetLength(1);
+            width = chunksWidth * Program.chunkSize;
+            height = chunksHeight * Program.chunkSize;
         }
 
         /// <param name="tileTilesetIndexes">The indexes the tiles in the form: tilesets.index</param>

@@ -14,6 +14,9 @@ namespace RPG.Tests
             Assert.Equal(new[] { 1280, 720 }, new[] { frame.GetLength(0), frame.GetLength(1) });
             Assert.Equal("RPG", Game.FirstCaption);
             Assert.Equal(new[] { 64, 64 }, new[] { world.tilemap.width, world.tilemap.height });
+            Tilemap fromChunks = new Tilemap(world.tilemap.tilesets, world.tilemap.tiles);
+            Assert.Equal(new[] { 64, 64, 4, 4 }, new[] { fromChunks.width, fromChunks.height, fromChunks.chunksWidth, fromChunks.chunksHeight });
+            Assert.Same(world.tilemap.GetTile(40, 50), fromChunks.GetTile(40, 50));
 
             Entity player = world.Entities.Single(entity => entity is Player);
             Assert.Equal(new Point(9, 9), new Point(player.x, player.y));
