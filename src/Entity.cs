@@ -149,9 +149,15 @@ namespace RPG
 				{
 					((HeldObject)tool).obj.Recreate(x + 1, y);
 				}
+				else
+				{
+					// Facing no side, nothing is put down and the object stays held.
+					return false;
+				}
 
-				// This clears the player's selected slot even when this entity is not the player.
-				GetTagValue<Holdable[]>(Tags.Inventory)[Program.player.selectedSlot] = null;
+				// The slot that held the object is cleared.
+				Holdable[] inventory = GetTagValue<Holdable[]>(Tags.Inventory);
+				inventory[Array.IndexOf(inventory, tool)] = null;
 
 				if (Program.player == this)
 				{

@@ -322,9 +322,9 @@ namespace RPG
                 if (inventory[i] != null)
                 {
                     // Items use the first rotation of their sprite, while held objects use the
-                    // object's own rotation value as the index. Anything else gets the missing
+                    // object's own rotation, as rotation / 90. Anything else gets the missing
                     // texture.
-                    surface.Blit(inventory[i] is Item ? itemSprites[((Item)inventory[i]).type][0] : inventory[i] is HeldObject ? surfaceSprites[((HeldObject)inventory[i]).obj.surface][((HeldObject)inventory[i]).obj.rotation] : Tools.MissingTexture, new Point(Program.width / 2 - (int)((inventory.Length / 2.0f - i) * Program.pixelsPerUnit * Program.GUIZoom), Program.height - Program.pixelsPerUnit * Program.GUIZoom));
+                    surface.Blit(inventory[i] is Item ? itemSprites[((Item)inventory[i]).type][0] : inventory[i] is HeldObject ? surfaceSprites[((HeldObject)inventory[i]).obj.surface][((HeldObject)inventory[i]).obj.rotation / 90] : Tools.MissingTexture, new Point(Program.width / 2 - (int)((inventory.Length / 2.0f - i) * Program.pixelsPerUnit * Program.GUIZoom), Program.height - Program.pixelsPerUnit * Program.GUIZoom));
                 }
             }
         }

@@ -121,14 +121,20 @@ namespace RPG.Tests
                        "     ",
                        "  @  ",
                        "     ");
-            Object box = new Object("Sprites/object.png", 2, 1) { tags = { new Tag(Tags.Holdable) } };
+            Object box = new Object("Sprites/object.png", 2, 1) { tags = { new Tag(Tags.Holdable) }, rotation = 90 };
 
             Game.Press(Key.LeftBracket, Key.LeftBracket, Key.Space);
             Assert.Same(box, ((HeldObject)Inventory[3]).obj);
             Assert.DoesNotContain(box, Program.world.Objects);
             Assert.Equal("Sprites/character/holding_above(low).png", Program.player.surface);
             Game.Frame();
-            Assert.Equal(Program.world.surfaceSprites["Sprites/object.png"][0].GetPixel(new Point(64, 64)).ToArgb(), Program.Screen.GetPixel(new Point(320 + 3 * 128 + 64, 592 + 64)).ToArgb());
+            Assert.Equal(Program.world.surfaceSprites["Sprites/object.png"][1].GetPixel(new Point(64, 64)).ToArgb(), Program.Screen.GetPixel(new Point(320 + 3 * 128 + 64, 592 + 64)).ToArgb());
+
+            // Facing no side, the object stays held.
+            Game.WorldTurns();
+            Program.player.rotation = 45;
+            Game.Press(Key.Space);
+            Assert.Same(box, ((HeldObject)Inventory[3]).obj);
 
             Game.WorldTurns();
             Game.Press(Key.LeftArrow, Key.Space);
