@@ -24,7 +24,7 @@ namespace RPG
         {
             // The name is matched as a prefix only, so with two commands where one name starts
             // with the other, whichever is tried first takes the input.
-            if (cmd[0] == '/' && cmd.Length > precursor.Length && cmd.Substring(1, precursor.Length) == precursor)
+            if (cmd.Length > precursor.Length && cmd[0] == '/' && cmd.Substring(1, precursor.Length) == precursor)
             {
                 cmdIsThisCommand = true;
 

@@ -243,9 +243,9 @@ namespace RPG
 			Color[,] colors = surface.GetColors(new Rectangle(0, 0, width, height));
 			Color[,] newColors = new Color[height, width];
 
-			for (int y = 0; y < height; y++)
+			for (int y = 0; y < width; y++)
 			{
-				for (int x = 0; x < width; x++)
+				for (int x = 0; x < height; x++)
 				{
 					int newX = y;
 					int newY = height - x - 1;
@@ -254,9 +254,8 @@ namespace RPG
 					// pixels become the key and every other pixel has its alpha set to 0.
 					if (surface.TransparentColor != Color.FromArgb(0, 0, 0, 1))
 					{
-						// newColors is indexed [x,y] over the source width and height, so only the
-						// width × height region is written into the height × width array;
-						// non-square surfaces get a partial or out-of-range fill.
+						// x and y run over the height × width result, each reading source pixel
+						// (y, height - x - 1).
 						newColors[x, y] = colors[newX, newY].A == 0 ? Color.FromArgb(0, 0, 0, 1) : Color.FromArgb(0, colors[newX, newY]);
 					}
 					else
@@ -351,7 +350,9 @@ namespace RPG
 			}
 			else
 			{
-				surface = new Surface(new Bitmap(fileStream));
+				using (fileStream)
+				using (Bitmap bitmap = new Bitmap(fileStream))
+					surface = new Surface(bitmap);
 				successful = true;
 			}
 
@@ -489,11 +490,10 @@ namespace RPG
 			List<Point> chunks = new List<Point>();
 
 			// Min bounds are floored and max bounds ceiled, so partly covered chunks are included
-			// and the max is exclusive. Integer division truncates toward zero, so negative
-			// minimums round up instead of down.
-			for (int y = loadedTilesMinY / chunkSize; y < (int)Math.Ceiling((decimal)loadedTilesMaxY / chunkSize); y++)
+			// and the max is exclusive.
+			for (int y = (int)Math.Floor((decimal)loadedTilesMinY / chunkSize); y < (int)Math.Ceiling((decimal)loadedTilesMaxY / chunkSize); y++)
 			{
-				for (int x = loadedTilesMinX / chunkSize; x < (int)Math.Ceiling((decimal)loadedTilesMaxX / chunkSize); x++)
+				for (int x = (int)Math.Floor((decimal)loadedTilesMinX / chunkSize); x < (int)Math.Ceiling((decimal)loadedTilesMaxX / chunkSize); x++)
 				{
 					chunks.Add(new Point(x, y));
 				}
@@ -623,7 +623,7 @@ namespace RPG
 				if (length != null)
 				{
 					// Draws a marker under the error: position spaces followed by length carets.
-					Console.WriteLine(" ".PadLeft((int)position) + "^".PadLeft((int)length, '^'));
+					Console.WriteLine("".PadLeft((int)position) + "^".PadLeft((int)length, '^'));
 				}
 				else
 				{

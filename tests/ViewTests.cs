@@ -89,6 +89,16 @@ namespace RPG.Tests
         }
 
         [Fact]
+        public void RotateSurfaceTurnsASpriteThatIsNotSquare()
+        {
+            SdlDotNet.Graphics.Surface wide = new SdlDotNet.Graphics.Surface(2, 1);
+            wide.SetPixels(new Point(), new[,] { { Color.Red }, { Color.Blue } });
+            SdlDotNet.Graphics.Surface turned = Tools.RotateSurface(wide);
+            Assert.Equal(new[] { 1, 2 }, new[] { turned.Width, turned.Height });
+            Assert.Equal(new[] { Color.Red.ToArgb(), Color.Blue.ToArgb() }, new[] { turned.GetPixel(new Point(0, 0)).ToArgb(), turned.GetPixel(new Point(0, 1)).ToArgb() });
+        }
+
+        [Fact]
         public void OneShowsTheFpsInTheCaptionAndEscapeQuits()
         {
             Game.Start(" @ ");
