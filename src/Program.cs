@@ -96,8 +96,7 @@ namespace RPG
         {
             get
             {
-                // UnitSize is already an int, so this equals UnitSize.
-                return (int)Math.Floor((double)UnitSize);
+                return UnitSize;
             }
         }
 
@@ -381,15 +380,9 @@ namespace RPG
             }
             if (args.Key == Key.Nine)
             {
-                List<Point>[,] arr = tileCornersSeen;
-                int upper0 = arr.GetUpperBound(0);
-                int upper1 = arr.GetUpperBound(1);
-                for (int x = arr.GetLowerBound(0); x <= upper0; x++)
+                foreach (List<Point> cornerArray in tileCornersSeen)
                 {
-                    for (int y = arr.GetLowerBound(1); y <= upper1; y++)
-                    {
-                        arr[x, y].Clear();
-                    }
+                    cornerArray.Clear();
                 }
             }
             if (args.Key == Key.Zero)
