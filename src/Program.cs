@@ -173,9 +173,9 @@ namespace RPG
             float minValue = scale, maxValue = -scale;
 
             Random tilemapRandom = new Random(tilemapSeed);
-            float tilemapX = (float)Math.Sin(tilemapRandom.NextDouble() + 0.5), tilemapY = (float)Math.Sin(Math.Sin(Math.Sin(tilemapRandom.NextDouble())));
+            float tilemapRange = (float)Math.Sin(tilemapRandom.NextDouble() + 0.5), tilemapMidpoint = (float)Math.Sin(Math.Sin(Math.Sin(tilemapRandom.NextDouble())));
 
-            var graph = PerlinNoise.GenerateNoiseMap(tilemapSize, tilemapSize, 5, simplexNoise, tilemapSeed, tilemapSize / 30f, 0.25f, tilemapY, tilemapX, planetScale);
+            var graph = PerlinNoise.GenerateNoiseMap(tilemapSize, tilemapSize, 5, simplexNoise, tilemapSeed, tilemapSize / 30f, 0.25f, tilemapMidpoint, tilemapRange, planetScale);
             int[,] data = new int[graph.GetLength(0), graph.GetLength(1)];
 
             for (int y = 0; y < graph.GetLength(1); y++)
