@@ -34,7 +34,7 @@ namespace RPG
             { "krea",
             (user, target) =>
             {
-                Object test = new Object("Sprites/object.png", 5, 5)
+                new Object("Sprites/object.png", 5, 5)
                 {
                     tags = new List<Tag>() { new Tag(Tags.Holdable) }
                 };

@@ -168,10 +168,6 @@ namespace RPG
 
             int tilemapSeed = new Random().Next();
 
-            const float scale = 1000;
-
-            float minValue = scale, maxValue = -scale;
-
             Random tilemapRandom = new Random(tilemapSeed);
             float tilemapRange = (float)Math.Sin(tilemapRandom.NextDouble() + 0.5), tilemapMidpoint = (float)Math.Sin(Math.Sin(Math.Sin(tilemapRandom.NextDouble())));
 
@@ -186,8 +182,6 @@ namespace RPG
                     // waterAmount become water (2), and the rest grass (0); these match the
                     // tileset order below.
                     data[x, y] = graph[x, y] >= 1 - rockAmount ? 1 : (graph[x, y] <= waterAmount ? 2 : 0);
-                    if (graph[x, y] < minValue) minValue = graph[x, y];
-                    if (graph[x, y] > maxValue) maxValue = graph[x, y];
                 }
             }
 

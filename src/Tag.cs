@@ -40,8 +40,6 @@ namespace RPG
     {
       TagTypes = new Dictionary<Tags, Type>();
 
-      var enumValues = typeof(ItemType).GetFields().Select(field => field.Name).ToArray();
-
       /* Read */
       string json;
       using (var streamReader = new System.IO.StreamReader(Program.assembly.GetManifestResourceStream("RPG.data.JSON.tags.json")))

@@ -421,7 +421,6 @@ namespace RPG
         {
             Tile tile = GetTile(x, y);
             Tileset.RuleTile oldRuleTile = new Tileset.RuleTile(tile.surfaceIndex, tile.surfaceRotation);
-            Tileset tileset = tilesets[tile.tilesetIndex];
 
             Tileset.RuleTile newRuleTile = CalculateTile(tile);
             if (newRuleTile != null)
