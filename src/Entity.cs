@@ -180,17 +180,13 @@ namespace RPG
 			// With no tool the attacker hits with its BaseDamage, as with an item without damage.
 			if (tool is Item || tool == null)
 			{
-				{
-					// Health is a nullable tag. If it is missing, the subtraction gives null, the
-					// check below fails, and the target survives.
-					target.SetTagValue(Tags.Health, target.GetTagValue<int?>(Tags.Health) - GetAttackPower((Item)tool));
-				}
+				// Health is a nullable tag. If it is missing, the subtraction gives null, the
+				// check below fails, and the target survives.
+				target.SetTagValue(Tags.Health, target.GetTagValue<int?>(Tags.Health) - GetAttackPower((Item)tool));
 
+				if (target.GetTagValue<int?>(Tags.Health) <= 0)
 				{
-					if (target.GetTagValue<int?>(Tags.Health) <= 0)
-					{
-						target.Destroy();
-					}
+					target.Destroy();
 				}
 			}
 		}
