@@ -52,7 +52,7 @@ namespace RPG
                         ItemType itemType = new ItemType(itemName);
                         // The name field is reset to the enum's zero value here, while the
                         // dictionary key keeps the parsed name.
-                        typeof(ItemType).GetField("name").SetValue(itemType, (int)0); // 0 is NULL because we don't need a name in the name field
+                        typeof(ItemType).GetField("name").SetValue(itemType, 0); // 0 is NULL because we don't need a name in the name field
                         int depth = reader.Depth;
                         // Reads until the reader leaves the depth of the name property, meaning
                         // the end of this item's object.

@@ -138,7 +138,7 @@ namespace RPG
             float noise;
             if (simplex)
             {
-              noise = SimplexNoiseLayer.NoiseLayer.CalcPixel2D((int)x, (int)y, currentFrequency / 100) / 3;
+              noise = SimplexNoiseLayer.NoiseLayer.CalcPixel2D(x, y, currentFrequency / 100) / 3;
             }
             else
             {

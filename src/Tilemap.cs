@@ -318,7 +318,7 @@ namespace RPG
                 {
                     // Only corners the player has seen in the chunks on screen are drawn; unseen
                     // corners stay as the black fill.
-                    loadedCorners.AddRange(Program.tileCornersSeen[(int)pos.X, (int)pos.Y]);
+                    loadedCorners.AddRange(Program.tileCornersSeen[pos.X, pos.Y]);
                 }
             }
 

@@ -167,7 +167,7 @@ namespace RPG
             {
                 foreach (Enemy affectedEnemy in affectedEnemies)
                 {
-                    affectedEnemy.enabled = Program.world.tilemap.TileIsTraversable(x, y) ? true : false;
+                    affectedEnemy.enabled = Program.world.tilemap.TileIsTraversable(x, y);
                 }
             }
             Program.world.tilemap.RefreshTile(x, y);
@@ -299,8 +299,8 @@ namespace RPG
                     // the health fraction, for example 30 of 40 health on a 32-pixel unit gives
                     // (int)(32 * 0.9 * 0.75) = 21 pixels. The gray part starts where the red ends
                     // and fills the rest.
-                    surface.Fill(new Rectangle(new Point(destX + currentObject.PixelX + (int)(Program.UnitSize * 0.05) + 1, destY + currentObject.PixelY - (int)(Program.UnitSize * 0.3)), new Size((int)(Program.UnitSize * 0.9 * (float)((int)currentObject.GetTagValue<int?>(Tags.Health) / (float)(int)currentObject.GetTagValue<int?>(Tags.MaxHealth))), (int)(Program.UnitSize * 0.2))), Color.DarkRed);
-                    surface.Fill(new Rectangle(new Point(destX + currentObject.PixelX + (int)(Program.UnitSize * 0.05) + (int)(Program.UnitSize * 0.9 * (float)((int)currentObject.GetTagValue<int?>(Tags.Health) / (float)(int)currentObject.GetTagValue<int?>(Tags.MaxHealth))), destY + currentObject.PixelY - (int)(Program.UnitSize * 0.3)), new Size((int)(Program.UnitSize * 0.9 * (float)(1 - (float)((int)currentObject.GetTagValue<int?>(Tags.Health) / (float)(int)currentObject.GetTagValue<int?>(Tags.MaxHealth)))), (int)(Program.UnitSize * 0.2) + 1)), Color.DarkGray);
+                    surface.Fill(new Rectangle(new Point(destX + currentObject.PixelX + (int)(Program.UnitSize * 0.05) + 1, destY + currentObject.PixelY - (int)(Program.UnitSize * 0.3)), new Size((int)(Program.UnitSize * 0.9 * ((int)currentObject.GetTagValue<int?>(Tags.Health) / (float)(int)currentObject.GetTagValue<int?>(Tags.MaxHealth))), (int)(Program.UnitSize * 0.2))), Color.DarkRed);
+                    surface.Fill(new Rectangle(new Point(destX + currentObject.PixelX + (int)(Program.UnitSize * 0.05) + (int)(Program.UnitSize * 0.9 * ((int)currentObject.GetTagValue<int?>(Tags.Health) / (float)(int)currentObject.GetTagValue<int?>(Tags.MaxHealth))), destY + currentObject.PixelY - (int)(Program.UnitSize * 0.3)), new Size((int)(Program.UnitSize * 0.9 * (1 - (int)currentObject.GetTagValue<int?>(Tags.Health) / (float)(int)currentObject.GetTagValue<int?>(Tags.MaxHealth))), (int)(Program.UnitSize * 0.2) + 1)), Color.DarkGray);
                 }
             }
             Holdable[] inventory = Program.player.GetTagValue<Holdable[]>(Tags.Inventory);
