@@ -60,35 +60,34 @@ namespace RPG {
         else bottomY = temp;
       }
 
-      bool? wasPreviousTileTransparent = null;
+      bool? wasPreviousTileOpaque = null;
       for (var y = topY; y >= bottomY; y--) {
         var isInRadius = IsInRadius(x, y, radius);
 
         if (isInRadius)
           setFieldOfView(x, y);
 
-        // True when the tile blocks sight; tiles outside the radius count as blocking, so no
-        // portion reaches past it.
-        var currentTileTransparent = !isInRadius || isOpaque(x, y);
+        // Tiles outside the radius count as opaque, so no portion reaches past it.
+        var currentTileOpaque = !isInRadius || isOpaque(x, y);
 
-        if (wasPreviousTileTransparent != null) {
-          if (currentTileTransparent) {
+        if (wasPreviousTileOpaque != null) {
+          if (currentTileOpaque) {
             // Vectors use doubled coordinates: (2x - 1, 2y + 1) is the corner (x - 0.5, y + 0.5)
             // of this blocker and becomes the bottom of the open run above it.
-            if (!(bool)wasPreviousTileTransparent)
+            if (!(bool)wasPreviousTileOpaque)
               queue.Enqueue(new ColumnPortion(x + 1, new DirectionVector(x * 2 - 1, y * 2 + 1), topVector));
           } else {
-            if ((bool)wasPreviousTileTransparent)
+            if ((bool)wasPreviousTileOpaque)
               topVector = new DirectionVector(x * 2 + 1, y * 2 + 1);
           }
         }
 
-        wasPreviousTileTransparent = currentTileTransparent;
+        wasPreviousTileOpaque = currentTileOpaque;
       }
 
       // A run still open at the column's end continues into the next column with the current
       // limits.
-      if (wasPreviousTileTransparent != null && !(bool)wasPreviousTileTransparent)
+      if (wasPreviousTileOpaque != null && !(bool)wasPreviousTileOpaque)
         queue.Enqueue(new ColumnPortion(x + 1, bottomVector, topVector));
     }
 
