@@ -16,12 +16,12 @@ namespace RPG
     public new Surface[] this[ItemTypeName key] {
       get
       {
-        return this.TryGetValue(key, out Surface[] b) ? b : missingSurface;
+        return this.TryGetValue(key, out Surface[] surfaces) ? surfaces : missingSurface;
       }
 
       set
       {
-        if (this.TryGetValue(key, out Surface[] b))
+        if (this.TryGetValue(key, out Surface[] surfaces))
         {
           base[key] = value;
         } else
